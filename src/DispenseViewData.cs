@@ -97,7 +97,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                                           "{0}{1}", 
                                           DclBase.ControllerUrl,
                                           _taskUrl),
-                                      ScopeInfo.ScopeInfoType.Module);
+                                      ScopeInfo.ScopeInfoType.TASK);
                     break;
                 }
             }
@@ -685,7 +685,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                                           "{0}{1}",
                                           DclBase.ControllerUrl,
                                           _taskUrl),
-                                      ScopeInfo.ScopeInfoType.Module);
+                                      ScopeInfo.ScopeInfoType.TASK);
                     break;
                 }
             }

@@ -1,0 +1,4 @@
+MODULE MainModule
+    VAR num counter := 0;
+    PERS string message := "ready";
+ENDMODULE
