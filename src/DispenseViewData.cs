@@ -404,11 +404,11 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                     {
                         _ctrlRdArrayElements =
                             new TpsCtrlRapidDataArrayElements();
+                        _ctrlRdArrayElements.SelectedArrayItemChanged +=
+                            _onSelectedArrayElementChanged;
+                        _ctrlRdArrayElements.Closed +=
+                            _onTpsCtrlRapidDataArrayElements_Closed;
                     }
-                    _ctrlRdArrayElements.SelectedArrayItemChanged +=
-                        _onSelectedArrayElementChanged;
-                    _ctrlRdArrayElements.Closed +=
-                        _onTpsCtrlRapidDataArrayElements_Closed;
                     _ctrlRdArrayElements.Init(SelectedRapidDataInstance);
                     _ctrlRdArrayElements.ShowMe(this);
                     _activeControl = _ctrlRdArrayElements;

@@ -144,6 +144,13 @@ namespace DRAVEVIO.Robotics.Processes.Dispense.Tests
             Assert.Equal("bead_corner{2} | [11,0.1,\"gun1\"]", Rows(elements)[1]);
             Assert.Equal("[[8,0.1,\"gun1\"],[11,0.1,\"gun1\"],[12,0.1,\"gun1\"]]",
                 Data("T_ROB1", "bead_corner").Value);
+            TpsCtrlRapidDataArrayElements list = Find<TpsCtrlRapidDataArrayElements>(view);
+            Command(list, "Close").PerformClick();
+            Activate(List(view), "bead_corner");
+            Assert.Same(list, Find<TpsCtrlRapidDataArrayElements>(view));
+            Delegate picked = (Delegate)typeof(TpsCtrlRapidDataArrayElements).GetField("SelectedArrayItemChanged",
+                BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+            Assert.Single(picked.GetInvocationList());
         }
 
         [Fact]
