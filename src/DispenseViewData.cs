@@ -71,7 +71,6 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                 controller.AuthorizationSystem.CheckDemandGrant(
                     Controllers.Grant.LoadRapidProgram);
             controller.Dispose();
-            controller = null;
             // Must run before UpdateCheckedTask and UpdateCheckedType, which write to the labels
             // and menu items created here.
             InitializeComponent();
@@ -150,7 +149,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                     if(!_isAuthorized)
                     {
                         GTPUMessageBox.Show(this.Parent.Parent, null, 
-                            string.Format(_tpsRm.GetString("VIEWUAS_TXT_ACCDENIEDMSG")),
+                            _tpsRm.GetString("VIEWUAS_TXT_ACCDENIEDMSG"),
                             _tpsRm.GetString("VIEWFPSYS_TXT_UASVIEWLEVEL"),  
                             MessageBoxIcon.Error, 
                             MessageBoxButtons.OK);
@@ -656,8 +655,6 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                      _scopeBrowser.GetModules(_scopeInfo))
             {
                 RapidDataInfoCollection rdic =
-                    new RapidDataInfoCollection();
-                rdic = 
                     _rdBrowser.GetRapidData(scopeInfo.Url, 
                                             _symbolInfo,
                                             false,
@@ -741,11 +738,11 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                     item.Tag = rdInfo;
                     _tpsListView.Items.Add(item);
                 }
-            // Sorted after all rows are added, so the order is by name column, not by module scan
-            // order.
-            _tpsListView.Sort();
-            _tpsListView.ResumeLayout();
-            _tpsListView.Invalidate();
+                // Sorted after all rows are added, so the order is by name column, not by module
+                // scan order.
+                _tpsListView.Sort();
+                _tpsListView.ResumeLayout();
+                _tpsListView.Invalidate();
             }
             catch (DRAVEVIO.Robotics.GeneralException ex)
             {
@@ -818,7 +815,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                     _tpsRm.GetString("COMMON_TXT_INSYSTEMFAILURE"), 
                     _tpsRm.GetString("COMMON_TXT_INSYSTEMFAILURETITLE"),
                     MessageBoxIcon.Warning,
-                    (string[])null);
+                    null);
             }
             else
             {
@@ -891,11 +888,10 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                         }
                         for (int i = 0; i < MainPanel.Controls.Count; i++)
                         {
-                            if (MainPanel.Controls[i] != null &&
-                                MainPanel.Controls[i] != null)
+                            if (MainPanel.Controls[i] != null)
                             {
-                            MainPanel.Controls[i].Dispose();
-                        }
+                                MainPanel.Controls[i].Dispose();
+                            }
                         }
                         if (_rdic != null)
                         {
