@@ -167,7 +167,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                 catch (System.Exception ex)
                 {
                     ExceptionHelp.GenerateException(this, 
-                                                    "set SelectedRapidDataIntance", 
+                                                    "set SelectedRapidDataInstance", 
                                                     ex);
                 }
             }
@@ -298,23 +298,23 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
             _miRefresh.DockToRight = true;
             _miRefresh.Click += _onRefreshClick;
             _mainMenu.MenuItems.Add(_miRefresh);
-            _miView = new MenuItem();
-            _miView.Text = 
+            _miViewTasks = new MenuItem();
+            _miViewTasks.Text = 
                 _tpsRm.GetString("OPTGLD_COMMON_TXT_TASK");
-            _miView.Width = Width / 5;
-            _miView.DockToRight = true;
-            _mainMenu.MenuItems.Add(_miView);
+            _miViewTasks.Width = Width / 5;
+            _miViewTasks.DockToRight = true;
+            _mainMenu.MenuItems.Add(_miViewTasks);
             _miDpTask1 = new MenuItem();
             _miDpTask1.Text = ((DispensingTask)_dpTasks[0]).TaskName;
             _miDpTask1.Click += _miDpTask1To4_Click;
-            _miView.MenuItems.Add(_miDpTask1);
+            _miViewTasks.MenuItems.Add(_miDpTask1);
             // If more than 1
             if (_dpTasks.Count > 1)
             {
                 _miDpTask2 = new MenuItem();
                 _miDpTask2.Text = ((DispensingTask)_dpTasks[1]).TaskName;
                 _miDpTask2.Click += _miDpTask1To4_Click;
-                _miView.MenuItems.Add(_miDpTask2);
+                _miViewTasks.MenuItems.Add(_miDpTask2);
             }
             // If more than 2
             if (_dpTasks.Count > 2)
@@ -322,7 +322,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                 _miDpTask3 = new MenuItem();
                 _miDpTask3.Text = ((DispensingTask)_dpTasks[2]).TaskName;
                 _miDpTask3.Click += _miDpTask1To4_Click;
-                _miView.MenuItems.Add(_miDpTask3);
+                _miViewTasks.MenuItems.Add(_miDpTask3);
             }
             // If more than 3
             if (_dpTasks.Count > 3)
@@ -330,7 +330,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                 _miDpTask4 = new MenuItem();
                 _miDpTask4.Text = ((DispensingTask)_dpTasks[3]).TaskName;
                 _miDpTask4.Click += _miDpTask1To4_Click;
-                _miView.MenuItems.Add(_miDpTask4);
+                _miViewTasks.MenuItems.Add(_miDpTask4);
             }
             Menu = _mainMenu;
             CancelItemEnabled = true;
@@ -722,7 +722,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
                             item.SubItems.Add("N/A");
                             ExceptionHelp.TraceHandledSystemExceptions(
                                 this,
-                                "_loadRapidDataInstance",
+                                "_loadRapidDataInstances",
                                 ex);
                         }
                     }
@@ -961,7 +961,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
         private MenuItem _miBeadData;
         private MenuItem _miEquipData;
         private MenuItem _miRefresh;
-        private MenuItem _miView;
+        private MenuItem _miViewTasks;
         private MenuItem _miDpTask1;
         private MenuItem _miDpTask2;
         private MenuItem _miDpTask3;
