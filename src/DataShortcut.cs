@@ -3,7 +3,7 @@ using DRAVEVIO.Robotics.Tps.Resources;
 
 namespace DRAVEVIO.Robotics.Processes.Dispense
 {
-    public class DataShortcut : System.IDisposable
+    public class DataShortcut : IDisposable
     {
         public DataShortcut(DispenseSystem dpSys, TpsResourceManager tpsRM, string selectedType, string selectedTask)
         {
@@ -14,28 +14,27 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
             else if (selectedType == "equipdata")
             {
                 DispenseViewData.SelectedType = "equipdata";
-
             }
             // SelectedType and SelectedTask are static and must be set before the view is
             // constructed. Any other type string leaves the previous SelectedType in place.
             DispenseViewData.SelectedTask = selectedTask;
-            _dPViewData = new DispenseViewData(dpSys, tpsRM);
+            _dpViewData = new DispenseViewData(dpSys, tpsRM);
         }
         public DispenseViewData DataView
         {
-            get { return _dPViewData; }
+            get { return _dpViewData; }
         }
         /// <summary>
         /// Safe to call more than once; after disposal DataView returns null.
         /// </summary>
         public void Dispose()
         {
-            if (_dPViewData != null)
+            if (_dpViewData != null)
             {
-                _dPViewData.Dispose();
-                _dPViewData = null;
+                _dpViewData.Dispose();
+                _dpViewData = null;
             }
         }
-        private DispenseViewData _dPViewData;
+        private DispenseViewData _dpViewData;
     }
 }
