@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
     }
     #endregion
     /// <summary>
-    /// Gets a colleciton of the public modules in a task
+    /// Gets a collection of the public modules in a task
     /// </summary>
     public ScopeInfoCollection GetModules(ScopeInfo scope)
     {
@@ -103,10 +103,9 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
         ExceptionHelp.GenerateException(this, "GetModules",e);
       }
       return modules;
-
     }
     /// <summary>
-    /// Gets a collection of the task in the system
+    /// Gets a collection of the tasks in the system
     /// </summary>
     public ScopeInfoCollection GetTasks()
     {
@@ -157,10 +156,6 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
         SymbolSearchOutput.URL |
         SymbolSearchOutput.SCOPE;
     }
-
-
-
-
-    #endregion Helper Function
+    #endregion Helper Functions
   }
 }
