@@ -367,7 +367,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
         /// Shared by the beaddata and equipdata items; the menu text is the RAPID type name.
         /// Re-selecting the current type does not reload.
         /// </summary>
-        private void _onDataTypePressed(object sender, EventArgs ce)
+        private void _onDataTypePressed(object sender, EventArgs e)
         {
             try
             {
@@ -435,7 +435,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense
         /// Opens the editor only for the item last activated in the list, so a selection alone does
         /// nothing until an item has been activated once.
         /// </summary>
-        private void _onEditValueClick(object sender, EventArgs ce)
+        private void _onEditValueClick(object sender, EventArgs e)
         {
             try
             {
