@@ -48,7 +48,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense.Tests
             }
         }
 
-        #region Jobs
+        #region The view
         [Fact]
         public void OpensOnTypeAndTaskWithTheInstancesOfEveryModuleSortedByName()
         {
@@ -217,7 +217,7 @@ namespace DRAVEVIO.Robotics.Processes.Dispense.Tests
         }
         #endregion
 
-        #region Rules
+        #region Tasks and modules
         [Fact]
         public void ScopeBrowserGivesTaskUrlsAndModulesOfTaskScopesOnly()
         {
